@@ -595,7 +595,7 @@ namespace CyreZo
 						//so we would need to free it.
 						Marshal.DestroyStructure(pCur, typeof(SEBRING_WLAN_APINFO));
 						// Steps to the next native entry by the marshaled structure size.
-						pCur = (IntPtr)((int)pCur + Marshal.SizeOf(stAPInfo));
+						pCur = (IntPtr)((long)pCur + Marshal.SizeOf(stAPInfo));
 
 					}
 				}
@@ -649,7 +649,7 @@ namespace CyreZo
 				// The buffer begins with a 32-bit entry count, followed by the MIB_IFROW rows back
 				// to back.
 				int shEntries = Marshal.ReadInt32(pBuff);
-				int shCurPos = (int)pBuff + 4;
+				long shCurPos = (long)pBuff + 4;
 
 				MIB_IFROW[] IfRows = new MIB_IFROW[shEntries];
 				ASCIIEncoding enc = new ASCIIEncoding();
@@ -1046,13 +1046,6 @@ namespace CyreZo
             {
                 bugHandler.Log(xp, "CyreZo");
             }
-            finally
-            {
-                lock (this)
-                {
-                    bRetVal = false;
-                }
-            }
 			return bRetVal;
 		}
 		
@@ -1132,7 +1125,7 @@ namespace CyreZo
                         //so we would need to free it.
                         Marshal.DestroyStructure(pAdapter,typeof(SEBRING_WLAN_ADAPTERINFO));
                         // Steps to the next native adapter entry by the marshaled structure size.
-                        pAdapter = (IntPtr)((Int32)pAdapter + Marshal.SizeOf(adapterInfo));
+                        pAdapter = (IntPtr)((Int64)pAdapter + Marshal.SizeOf(adapterInfo));
                          
 
                     }
@@ -1446,6 +1439,76 @@ namespace CyreZo
 		{
 			return Disconnect();
 		}
+		/// <summary>
+		/// Applies one profile to the card and waits up to five seconds for the association. On
+		/// success the network is bound and the plugin is Connecting until the monitor thread
+		/// finds the internet reachable.
+		/// </summary>
+		private bool Connect(Profile profile)
+		{
+			bool retVal = false;
+			string ssid, wepKey, macAddress = "";
+			SEBRING_WLAN_PROFILE_V1 pProfile = new SEBRING_WLAN_PROFILE_V1();
+			try
+			{
+				ssid = ((WLANProfile)profile).GeneralInformation.SSID;
+				wepKey = ((WLANProfile)profile).WEPKey;
+				pProfile.szProfileName = STR_INTEL_WLAN_PROFNAME;
+				pProfile.szSSID = ssid;
+
+				pProfile.bAutoDNSEnabled = true;
+				pProfile.bDHCPEnabled = true;
+				pProfile.bSSOAvailable = true;
+				pProfile.enOpMode = OPER_MODE.OM_INFRASTRUCTURE;
+
+				if (String.IsNullOrEmpty(wepKey))
+				{
+					pProfile.EncryMethod = NET_ENCRYPTION_TYPE.ET_OPEN;
+					pProfile.WepAlgorithm = PM_WEP_ALGORITHM.PM_WEP_NONE;
+				}
+				else
+				{
+					// 5 or 10 characters make a 64-bit key, 13 or 26 a 128-bit one.
+					pProfile.EncryMethod = NET_ENCRYPTION_TYPE.ET_WEP;
+					pProfile.szWEPKey = wepKey;
+					pProfile.WepAlgorithm = wepKey.Length > 10 ? PM_WEP_ALGORITHM.PM_WEP_128BIT : PM_WEP_ALGORITHM.PM_WEP_64BIT;
+				}
+
+				if (SEBRING_API.CreateNewProfile(pProfile) && SEBRING_API.SetProfile(STR_INTEL_WLAN_PROFNAME))
+				{
+					SEBRING_API.EnableTcpip();
+					for (int i = 0; i < 10 && !retVal; i++)
+					{
+						Thread.Sleep(500);
+						retVal = isConnected(ssid) && isConnectedCommand(ssid, ref macAddress);
+					}
+				}
+
+				if (retVal)
+				{
+					m_ConnectedProfile = profile;
+					setCurrentNetwork(macAddress);
+					if (currentNetwork != null)
+					{
+						isCurrentConnecting = true;
+						curNetState = BaseNetwork.NetworkStateType.Connecting;
+						currentNetwork.State = BaseNetwork.NetworkStateType.Connecting;
+						onConnectionStateChanged(10209, "WLAN connect.<<" + macAddress + ">>");
+					}
+					// Set after the state event, which clears them for any code but 10202.
+					this.profileName = ssid;
+					this.zmProfile = profile;
+					onNetworkSelected(10402, "WLAN network selected.<<" + macAddress + ">>");
+				}
+			}
+			catch (Exception xp)
+			{
+				retVal = false;
+				bugHandler.Log(xp, "CyreZo");
+			}
+			return retVal;
+		}
+
 		/// <summary>
 		/// Connect to a network from a profile setting
 		/// </summary>
