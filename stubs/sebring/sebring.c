@@ -159,6 +159,19 @@ static struct ap *look(struct air *a)
     return NULL;
 }
 
+static void describe(const struct ap *p, SEBRING_WLAN_APINFO *e)
+{
+    memset(e, 0, sizeof *e);
+    strcpy(e->szAPName, p->ssid);
+    strcpy(e->szAPMACAddress, p->bssid);
+    snprintf(e->szChannel, sizeof e->szChannel, "%d", p->channel);
+    e->dwSignalStrengthPercent = (unsigned)p->rssi; /* the plug-in reads this field of a scan entry as dBm */
+    e->bSecurityON = p->key[0] != 0;
+    e->bAssociated = !strcmp(p->bssid, associated);
+    e->ProtocolType = p->protocol;
+    e->enOpMode = p->mode;
+}
+
 BOOL LoadSebringAPI(void)
 {
     return 1;
@@ -187,17 +200,9 @@ BOOL ScanAPList(SEBRING_WLAN_APINFO **list, unsigned *count)
     pthread_mutex_lock(&lock);
     look(&a);
     for (int i = 0; radio_is_on(&a) && i < a.ap_count; i++, n++) {
-        struct ap *p = &a.aps[i];
-        SEBRING_WLAN_APINFO *e = &entries[n];
-        memset(e, 0, sizeof *e);
-        strcpy(e->szAPName, p->hidden ? "" : p->ssid);
-        strcpy(e->szAPMACAddress, p->bssid);
-        snprintf(e->szChannel, sizeof e->szChannel, "%d", p->channel);
-        e->dwSignalStrengthPercent = (unsigned)p->rssi; /* the plug-in reads this field as dBm */
-        e->bSecurityON = p->key[0] != 0;
-        e->bAssociated = !strcmp(p->bssid, associated);
-        e->ProtocolType = p->protocol;
-        e->enOpMode = p->mode;
+        describe(&a.aps[i], &entries[n]);
+        if (a.aps[i].hidden)
+            entries[n].szAPName[0] = 0;
     }
     pthread_mutex_unlock(&lock);
     *list = entries;
@@ -211,16 +216,8 @@ BOOL GetAPInfo(SEBRING_WLAN_APINFO *info)
     pthread_mutex_lock(&lock);
     struct ap *p = look(&a);
     memset(info, 0, sizeof *info);
-    if (p) {
-        strcpy(info->szAPName, p->ssid);
-        strcpy(info->szAPMACAddress, p->bssid);
-        snprintf(info->szChannel, sizeof info->szChannel, "%d", p->channel);
-        info->dwSignalStrengthPercent = (unsigned)p->rssi;
-        info->bSecurityON = p->key[0] != 0;
-        info->bAssociated = 1;
-        info->ProtocolType = p->protocol;
-        info->enOpMode = p->mode;
-    }
+    if (p)
+        describe(p, info);
     pthread_mutex_unlock(&lock);
     return p != NULL;
 }
