@@ -17,8 +17,7 @@ namespace CyreZo
 		[DllImport("CTW006P.dll")]
 		internal static extern int WLANCloseDevHandle();
         /// <summary>
-        /// Returns true whether or not an address was read, because a nonzero open result is not
-        /// reported.
+        /// Returns true only when the named device opened and its address was read.
         /// </summary>
         internal static bool GetConnectedAPAddress(string device_id, ref string strMacAddress)
         {
@@ -31,6 +30,8 @@ namespace CyreZo
                 // The address is read only when opening the named device returns zero.
                 if (ret == 0 /* SUCCESS */)
                     WLANGetAssociatedAP(ref strMacAddress);                
+                else
+                    bRet = false;
             }
             catch (Exception ex)
             {

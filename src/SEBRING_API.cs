@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace CyreZo
 {
@@ -30,7 +31,7 @@ namespace CyreZo
         [DllImport(STR_WLAN_DLL_NAME, SetLastError = true)]
         public static extern bool GetProfileList(out IntPtr profileList, ref uint profileCount);
         [DllImport(STR_WLAN_DLL_NAME, SetLastError = true)]
-        public static extern bool GetProfileName(string curProfileName);
+        public static extern bool GetProfileName(StringBuilder curProfileName);
         [DllImport(STR_WLAN_DLL_NAME, SetLastError = true)]
         public static extern bool GetProfile(ref SEBRING_WLAN_PROFILE_V1 currentProfile);
         [DllImport(STR_WLAN_DLL_NAME, SetLastError = true)]

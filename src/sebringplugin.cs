@@ -324,7 +324,7 @@ namespace CyreZo
                                                 if (IsCallFromHibernate)
                                                 {
                                                     IsCallFromHibernate = false;
-                                                    return;
+                                                    continue;
                                                 }
                                                 bugHandler.Log(LogInfoLevel.Information, "Firing disconnection when no signal", "CyreZo");
                                                 // The state event goes out before Disconnect, which
@@ -548,7 +548,8 @@ namespace CyreZo
 						((WLANNetwork)networks[i]).MACAddress = formatMACAddress(stAPInfo.szAPMACAddress);
 						// `st` is reset so a value from the previous entry cannot carry over.
 						st = 0;
-						intelRssiToZMRssi((int)stAPInfo.dwSignalStrengthPercent, ref st);
+						// The entry gives a 0-100 percentage; 0 stands for -100 dBm and 100 for -50 dBm.
+						intelRssiToZMRssi((int)stAPInfo.dwSignalStrengthPercent / 2 - 100, ref st);
 						((WLANNetwork)networks[i]).SignalStrength = st;
 						
 						//Sebring does not provide an enum for the network types they support,
@@ -1163,6 +1164,10 @@ namespace CyreZo
 						// inner loop.
 						startThread();
                         bugHandler.Log(LogInfoLevel.Information, "Beginning thread...", "CyreZo");
+                        // CloseDevice ends the thread and closes its event, so each open starts new ones.
+                        shutdownDevice = new ManualResetEvent(false);
+                        thrdSebring = new Thread(new ThreadStart(this.runSebringProcesses));
+                        thrdSebring.IsBackground = true;
                         thrdSebring.Start();
                         
                         
@@ -1288,9 +1293,7 @@ namespace CyreZo
 				//clean up
 				if(shutdownDevice != null)
 					shutdownDevice.Close();
-                // The native API is terminated only after the saved MTU was restored.
-                if(success)
-				    SEBRING_API.Terminate();
+				SEBRING_API.Terminate();
 				retVal = true;
 
 

@@ -1,3 +1,4 @@
+using System.Threading;
 using Xunit;
 using ZMUtilities;
 
@@ -75,6 +76,18 @@ namespace SebringTests
                 host.Plugin.OpenDevice();
                 Assert.True(host.Plugin.Connect(new Profile[] { Host.Profile("HomeNet") }, out _));
                 Assert.True(host.WaitFor("NetworkStateChanged 10602 Available"));
+
+                // While hibernation is in progress a drop does not disconnect, and the monitor goes on.
+                host.Plugin.IsCallFromHibernate = true;
+                Host.Air(Host.AdapterLine, Host.HomeNet.Replace("-48", "-95"), hidden);
+                for (int i = 0; i < 200 && host.Plugin.IsCallFromHibernate; i++)
+                    Thread.Sleep(100);
+                Assert.False(host.Plugin.IsCallFromHibernate);
+                while (host.Events.TryDequeue(out _)) { }
+                Host.Air(Host.AdapterLine, Host.HomeNet, hidden);
+                Assert.True(host.WaitFor("NetworkStateChanged 10602 Available"));
+                Assert.DoesNotContain("ConnectionStateChanged 10204", host.Events);
+
                 Host.Air(Host.AdapterLine, Host.HomeNet.Replace("-48", "-95"), hidden);
                 Assert.True(host.WaitFor("ConnectionStateChanged 10204"));
                 Assert.Contains("NetworkStateChanged 10603 Disconnected", host.Events);

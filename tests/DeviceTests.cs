@@ -84,6 +84,13 @@ namespace SebringTests
             Assert.True(host.Plugin.CloseDevice());
             Assert.Equal("1500", new MTUSettings().GetMTU(Host.AdapterName));
             Assert.True(host.WaitFor("NetworksAutoScanned null", 5));
+
+            // Opened again, the device starts a new monitor thread.
+            Assert.True(host.Plugin.OpenDevice());
+            Assert.DoesNotContain("DeviceInitialized 10002", host.Events);
+            Host.Air(Host.AdapterLine, "radio|off");
+            Assert.True(host.WaitFor("RadioStatusChanged False"));
+            host.Dispose();
         }
     }
 }

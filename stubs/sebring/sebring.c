@@ -159,13 +159,20 @@ static struct ap *look(struct air *a)
     return NULL;
 }
 
+/* The signal as a percentage: -100 dBm or less is 0, -50 dBm or more is 100. */
+static unsigned percent(int rssi)
+{
+    int value = 2 * (rssi + 100);
+    return (unsigned)(value < 0 ? 0 : value > 100 ? 100 : value);
+}
+
 static void describe(const struct ap *p, SEBRING_WLAN_APINFO *e)
 {
     memset(e, 0, sizeof *e);
     strcpy(e->szAPName, p->ssid);
     strcpy(e->szAPMACAddress, p->bssid);
     snprintf(e->szChannel, sizeof e->szChannel, "%d", p->channel);
-    e->dwSignalStrengthPercent = (unsigned)p->rssi; /* the plug-in reads this field of a scan entry as dBm */
+    e->dwSignalStrengthPercent = percent(p->rssi);
     e->bSecurityON = p->key[0] != 0;
     e->bAssociated = !strcmp(p->bssid, associated);
     e->ProtocolType = p->protocol;
@@ -227,8 +234,7 @@ BOOL GetConnectionInfo(SEBRING_WLAN_CONNECTIONINFO *info)
     struct air a;
     pthread_mutex_lock(&lock);
     struct ap *p = look(&a);
-    int percent = p ? 2 * (p->rssi + 100) : 0;
-    info->dwSignalStrengthPercent = (unsigned)(percent < 0 ? 0 : percent > 100 ? 100 : percent);
+    info->dwSignalStrengthPercent = p ? percent(p->rssi) : 0;
     info->dwSignalQuality = p && p->rssi >= -89 ? eSigQuality_InRange : eSigQuality_OutOfRange;
     pthread_mutex_unlock(&lock);
     return 1;
