@@ -1228,7 +1228,6 @@ namespace CyreZo
 		{
 		
 			bool retVal;
-            bool success = false;
 			retVal = false;
 			try
 			{
@@ -1274,12 +1273,10 @@ namespace CyreZo
                 {
                     if (mtuSettings.SetMtu(device.DescriptiveName, mtuValue))
                     {
-                        success = true;
                         bugHandler.Log(LogInfoLevel.Information, "Successfully changed Previous MTU settings.", "CyreZo");
                     }
                     else
                     {
-                        success = false;
                         bugHandler.Log(LogInfoLevel.Information, "Fail to changed Previous MTU settings.", "CyreZo");
                     }
 
