@@ -1002,7 +1002,7 @@ namespace CyreZo
 		/// currentNetwork. It raises isCriticalActRunning but leaves it set; the callers clear it
 		/// in their own finally blocks.
 		/// </summary>
-		private bool Diassociate()
+		private bool Disassociate()
 		{
 			bool bRetVal = false;
 			SEBRING_WLAN_PROFILE_V1 pProfile;
@@ -1153,7 +1153,7 @@ namespace CyreZo
                         
                         // Drops any association left from before the plugin started, so the
                         // monitor thread begins with no network.
-                        if (Diassociate())
+                        if (Disassociate())
                         { }
                         else
                             bugHandler.Log(LogInfoLevel.Information, "Unable  to disassociate any existing connections.", "CyreZo");
@@ -1391,7 +1391,7 @@ namespace CyreZo
                 m_ConnectedMAC = "";
 
                 bugHandler.Log(LogInfoLevel.Information, "Disassociating AP...", "CyreZo");
-                if (Diassociate())
+                if (Disassociate())
                 {
                     bugHandler.Log(LogInfoLevel.Information, "Disabling TCP/IP...", "CyreZo");
                     SEBRING_API.DisableTcpip();
