@@ -721,7 +721,6 @@ namespace CyreZo
 		/// </summary>
 		private void GetConnectedAPAddress(ref string strMacAddr)
 		{
-            bool bRetVal = true;
 			try
             {
                 strMacAddr = DevicesUtil.getAPMacAddress(((NetworkAdapter)device).ClassGUID); 
@@ -729,7 +728,6 @@ namespace CyreZo
 			catch(Exception xp)
 			{
 				strMacAddr = "";
-				bRetVal = false;
 				bugHandler.Log(xp, "CyreZo");
 			}
 		}
@@ -1075,9 +1073,6 @@ namespace CyreZo
 			IntPtr pAdapter;
 			uint hr;
 			SEBRING_WLAN_ADAPTERINFO adapterInfo;
-			HardwareDevice m_device;
-			m_device = device;
-            bool bRetVal;
 			try
 			{
                 // A second open returns true without touching the native API or starting the
@@ -1085,8 +1080,7 @@ namespace CyreZo
                 if (openCalled)
                 {
                     bugHandler.Log(LogInfoLevel.Error, "Device already opened.", "CyreZo");
-                    isReady = bRetVal = true;
-                    retVal = bRetVal;
+                    isReady = true;
                     return true;
                 }
                 lock (this)
@@ -1098,7 +1092,6 @@ namespace CyreZo
                 retVal = SEBRING_API.LoadSebringAPI();
                 //Enumerate the devices
                 hr = 0;
-                m_device = device;
 
                 // hr receives the adapter count and pAdapter points to a contiguous array of
                 // SEBRING_WLAN_ADAPTERINFO.
@@ -1133,7 +1126,6 @@ namespace CyreZo
                     //if the adapter was found
                     if (i < (int)hr)
                     {
-                        ((NetworkAdapter)device).ClassGUID = ((NetworkAdapter)m_device).ClassGUID;
                         ((NetworkAdapter)device).MACAddress = formatMACAddress(adapterInfo.szAdapterMacAddress);
                         ((HardwareDevice)(NetworkAdapter)device).Firmware = adapterInfo.szFirmwareVersion;
                         ((HardwareDevice)(NetworkAdapter)device).Driver = adapterInfo.szDriverVersion;
@@ -1179,8 +1171,7 @@ namespace CyreZo
 
                 // isReady becomes true even when no matching adapter was found and no thread was
                 // started.
-                isReady = bRetVal = true;
-                retVal = bRetVal;
+                isReady = retVal = true;
 
                 
                 try
@@ -1375,12 +1366,9 @@ namespace CyreZo
 		public bool Disconnect()
 		{
 			bool retVal;
-			SEBRING_WLAN_PROFILE_V1 WirelessProfile;
-	
 
 			//off the bat we are saying that we are not connected, if we controlled a connection.
 			retVal = false;
-			WirelessProfile = new SEBRING_WLAN_PROFILE_V1();
             try
             {
                 lock (this)
@@ -1680,8 +1668,6 @@ namespace CyreZo
 		/// <returns></returns>
 		public bool SelectNetwork(Network newNetwork)
 		{
-			bool retVal = false;
-			
 			// Always throws; this plugin does not switch networks on request.
 			throw new NetworkSelectionException(10401, "Not implemented in this plugin.");
 		}
