@@ -468,7 +468,7 @@ namespace CyreZo
                         }
 
 
-						currentNetwork = (Network)nets[i];
+						currentNetwork = nets[i];
 						onNetworksAutoScanned(nets, 11003, "Auto scanning of networks completed.");
 						return;
 						
@@ -698,7 +698,7 @@ namespace CyreZo
 				conInfo = new SEBRING_WLAN_CONNECTIONINFO();
 				SEBRING_API.GetConnectionInfo(ref conInfo);
 
-                if (conInfo.dwSignalQuality == eSigQuality.eSigQuality_OutOfRange || (int)(conInfo.dwSignalQuality) == 0)
+                if (conInfo.dwSignalQuality == eSigQuality.eSigQuality_OutOfRange || conInfo.dwSignalQuality == 0)
                     retVal = false;
 				
 			}
@@ -992,7 +992,7 @@ namespace CyreZo
 		private void SetNetworksNull()
 		{
 			foundNetworks = null;
-			onNetworksAutoScanned((Network[])foundNetworks, 11003, "Device Closed");
+			onNetworksAutoScanned(foundNetworks, 11003, "Device Closed");
 		}
 		/// <summary>
 		/// Points the adapter at a fixed open infrastructure profile with a placeholder SSID, which
@@ -1124,13 +1124,13 @@ namespace CyreZo
 
                     }
                     //if the adapter was found
-                    if (i < (int)hr)
+                    if (i < hr)
                     {
                         ((NetworkAdapter)device).MACAddress = formatMACAddress(adapterInfo.szAdapterMacAddress);
-                        ((HardwareDevice)(NetworkAdapter)device).Firmware = adapterInfo.szFirmwareVersion;
-                        ((HardwareDevice)(NetworkAdapter)device).Driver = adapterInfo.szDriverVersion;
-                        ((HardwareDevice)(NetworkAdapter)device).SupportedNetworks.setSupport(NetworkType.WLAN, true);
-                        ((HardwareDevice)(NetworkAdapter)device).Manufacturer = "Intel";
+                        device.Firmware = adapterInfo.szFirmwareVersion;
+                        device.Driver = adapterInfo.szDriverVersion;
+                        device.SupportedNetworks.setSupport(NetworkType.WLAN, true);
+                        device.Manufacturer = "Intel";
                         byte isEnabled = 0;
                         SEBRING_API.GetRadioState(ref isEnabled);
                         enabled = isEnabled == 1;
@@ -1704,9 +1704,9 @@ namespace CyreZo
                     state = 1;
                     if (value == false)
                         //turn off
-                        state = (byte)1;
+                        state = 1;
                     else if (value == true)
-                        state = (byte)0;
+                        state = 0;
                     if (SEBRING_API.SetRadioState(state))
                     {
                         state = 0;
