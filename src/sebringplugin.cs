@@ -521,19 +521,19 @@ namespace CyreZo
 			try
 			{
 
-				IntPtr pAdapter = IntPtr.Zero,
+				IntPtr pAPList = IntPtr.Zero,
 					pCur;
 				SEBRING_WLAN_APINFO stAPInfo;
 				SignalStrengthType st = 0;
-				uint iSize= 0;
+				uint apCount= 0;
 
-				SEBRING_API.ScanAPList(out pAdapter, ref iSize);
-				if(pAdapter != IntPtr.Zero)
+				SEBRING_API.ScanAPList(out pAPList, ref apCount);
+				if(pAPList != IntPtr.Zero)
 				{
-					// The array is sized from the count the native side returned in iSize.
-					networks = new WLANNetwork[iSize];
-					pCur = pAdapter;
-					for(int i = 0; i < iSize; i++)
+					// The array is sized from the count the native side returned in apCount.
+					networks = new WLANNetwork[apCount];
+					pCur = pAPList;
+					for(int i = 0; i < apCount; i++)
 					{
 						//Marshal the new Data from the native side.
 						stAPInfo = (SEBRING_WLAN_APINFO)Marshal.PtrToStructure(pCur,
@@ -1071,7 +1071,7 @@ namespace CyreZo
             bool retVal = false;
 			int i;
 			IntPtr pAdapter;
-			uint hr;
+			uint devCount;
 			SEBRING_WLAN_ADAPTERINFO adapterInfo;
 			try
 			{
@@ -1091,11 +1091,11 @@ namespace CyreZo
                 //Load the Sebring Api.
                 retVal = SEBRING_API.LoadSebringAPI();
                 //Enumerate the devices
-                hr = 0;
+                devCount = 0;
 
-                // hr receives the adapter count and pAdapter points to a contiguous array of
+                // devCount receives the adapter count and pAdapter points to a contiguous array of
                 // SEBRING_WLAN_ADAPTERINFO.
-                retVal = SEBRING_API.EnumerateDevices(out pAdapter, ref hr);
+                retVal = SEBRING_API.EnumerateDevices(out pAdapter, ref devCount);
 
                 if (pAdapter != IntPtr.Zero)
                 {
@@ -1103,8 +1103,8 @@ namespace CyreZo
                     adapterInfo = new SEBRING_WLAN_ADAPTERINFO();
 
                     // Stops at the first adapter whose name contains "2100". When none matches, i
-                    // ends equal to hr.
-                    while (i < hr)
+                    // ends equal to devCount.
+                    while (i < devCount)
                     {
                         //Marshal the new Data from the native side.
                         adapterInfo = (SEBRING_WLAN_ADAPTERINFO)Marshal.PtrToStructure(pAdapter, typeof(SEBRING_WLAN_ADAPTERINFO));
@@ -1124,7 +1124,7 @@ namespace CyreZo
 
                     }
                     //if the adapter was found
-                    if (i < hr)
+                    if (i < devCount)
                     {
                         ((NetworkAdapter)device).MACAddress = formatMACAddress(adapterInfo.szAdapterMacAddress);
                         device.Firmware = adapterInfo.szFirmwareVersion;
